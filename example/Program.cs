@@ -28,10 +28,18 @@ public static class Program
         Launch(args.Contains("-nographics"));
         for (string line; !quit && (line = Console.ReadLine()) != null;)
         {
-            string screen = Command(line);
-            if (screen != null)
+            // A mistyped line or a button's exception is logged, as the engine logs it, and play goes on.
+            try
             {
-                Console.WriteLine(screen);
+                string screen = Command(line);
+                if (screen != null)
+                {
+                    Console.WriteLine(screen);
+                }
+            }
+            catch (Exception e)
+            {
+                Console.Error.WriteLine((e as TargetInvocationException)?.InnerException ?? e);
             }
         }
     }
@@ -84,15 +92,8 @@ public static class Program
     // A button calls a public method of the scene's button script, as its OnClick is set up.
     static void click(string method, object[] arguments)
     {
-        MonoBehaviour buttons = Object.FindObjectsOfType<MonoBehaviour>().FirstOrDefault(s => s is MenuClickScript || s is SinglePlayerClick);
-        try
-        {
-            buttons.GetType().GetMethod(method).Invoke(buttons, arguments);
-        }
-        catch (Exception e)
-        {
-            Console.Error.WriteLine((e as TargetInvocationException)?.InnerException ?? e);
-        }
+        MonoBehaviour buttons = Object.FindObjectsOfType<MonoBehaviour>().First(s => s is MenuClickScript || s is SinglePlayerClick);
+        buttons.GetType().GetMethod(method).Invoke(buttons, arguments);
     }
 
     static string screen()
