@@ -24,7 +24,8 @@ namespace UnityEngine
         {
             Time.time += Time.deltaTime;
             // Scripts made by another script's Start also start in this frame.
-            for (var fresh = scripts().Where(s => !s.started).ToList(); fresh.Count > 0; fresh = scripts().Where(s => !s.started).ToList())
+            List<MonoBehaviour> fresh;
+            while ((fresh = scripts().Where(s => !s.started).ToList()).Count > 0)
             {
                 foreach (MonoBehaviour script in fresh)
                 {
@@ -128,12 +129,13 @@ namespace UnityEngine
                     {
                         continue;
                     }
+                    bool trigger = a.isTrigger || b.isTrigger;
                     foreach (var (self, other) in new[] { (a, b), (b, a) })
                     {
-                        object argument = a.isTrigger || b.isTrigger ? other : new Collision2D { gameObject = other.gameObject };
+                        object argument = trigger ? other : new Collision2D { gameObject = other.gameObject };
                         foreach (MonoBehaviour script in self.gameObject.components.OfType<MonoBehaviour>().ToList())
                         {
-                            send(script, a.isTrigger || b.isTrigger ? "OnTriggerEnter2D" : "OnCollisionEnter2D", argument);
+                            send(script, trigger ? "OnTriggerEnter2D" : "OnCollisionEnter2D", argument);
                         }
                     }
                 }
