@@ -127,7 +127,7 @@ public class MPAsteroid : NetworkBehaviour
                 {
                     for (int i = 0; i < numSplit; i++)
                     {
-                        GameObject obj = Instantiate(asteroid, new Vector3(transform.position.x + Random.Range(-1, 1), transform.position.y + Random.Range(-1, 1), transform.position.z), Quaternion.Euler(0, 0, Random.Range(0f, 360f)));
+                        GameObject obj = Instantiate(asteroid, new Vector3(transform.position.x + Random.Range(-1f, 1f), transform.position.y + Random.Range(-1f, 1f), transform.position.z), Quaternion.Euler(0, 0, Random.Range(0f, 360f)));
                         obj.GetComponent<MPAsteroid>().Size.Value = Size.Value - 1;
                         obj.GetComponent<NetworkObject>().Spawn();
                     }
@@ -137,7 +137,7 @@ public class MPAsteroid : NetworkBehaviour
                 if (Size.Value == Sizes.Big)
                 {
                     GameObject obj = Instantiate(asteroid, Vector3.zero, Quaternion.identity);
-                    obj.GetComponent<MPAsteroid>().Size = Size;
+                    obj.GetComponent<MPAsteroid>().Size.Value = Size.Value;
                     obj.GetComponent<NetworkObject>().Spawn();
                 }
 
@@ -174,7 +174,7 @@ public class MPAsteroid : NetworkBehaviour
         // The next ejection is scheduled first, so that ejections repeat every 5 to 15 seconds for
         // as long as this object exists.
         StartCoroutine(Utilities.SetTimeout(Random.Range(5f, 15f), new Utilities.TaskCompletedCallBack(ejectAsteroid)));
-        GameObject obj = Instantiate(asteroid, new Vector3(transform.position.x + Random.Range(-1, 1), transform.position.y + Random.Range(-1, 1), transform.position.z), Quaternion.Euler(0, 0, Random.Range(0f, 360f)));
+        GameObject obj = Instantiate(asteroid, new Vector3(transform.position.x + Random.Range(-1f, 1f), transform.position.y + Random.Range(-1f, 1f), transform.position.z), Quaternion.Euler(0, 0, Random.Range(0f, 360f)));
         obj.GetComponent<MPAsteroid>().Size.Value = Sizes.Big;
         obj.GetComponent<NetworkObject>().Spawn();
     }

@@ -45,7 +45,7 @@ public class MPController : MonoBehaviour
                 // The host binds to its own chosen port through the loopback address.
                 NetworkManager.Singleton.GetComponent<UNetTransport>().ConnectAddress = "127.0.0.1";
                 // int.Parse throws an exception when the stored port is empty or is not a number.
-                NetworkManager.Singleton.GetComponent<UNetTransport>().ConnectPort = int.Parse(Options.Menu["hostPort"]);
+                NetworkManager.Singleton.GetComponent<UNetTransport>().ServerListenPort = int.Parse(Options.Menu["hostPort"]);
                 NetworkManager.Singleton.StartHost();
             }
             else
@@ -60,9 +60,8 @@ public class MPController : MonoBehaviour
             Options.Initialize();
         }
 
-        // Only the host spawns the central asteroid. A dedicated server is not a host, so it does
-        // not reach this call.
-        if (NetworkManager.Singleton.IsHost)
+        // Only the server, dedicated or host, spawns the central asteroid.
+        if (NetworkManager.Singleton.IsServer)
         {
             spawnCenterAsteroid();
         }
@@ -84,6 +83,9 @@ public class MPController : MonoBehaviour
             // The network session is shut down before leaving the scene so that the connection is
             // not left open.
             NetworkManager.Singleton.Shutdown();
+            // The session's players go with it, so that the next session's ids index its own list.
+            players.Clear();
+            playerJoins = 0;
             SceneManager.LoadScene("MainMenu");
         }
     }

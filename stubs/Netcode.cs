@@ -34,12 +34,12 @@ namespace Unity.Netcode
         public void StartHost()
         {
             IsServer = IsHost = true;
-            spawnPlayer("StartHost");
+            spawnPlayer($"StartHost: listening on port {transport.ServerListenPort}");
         }
 
         public void StartClient()
         {
-            spawnPlayer("StartClient");
+            spawnPlayer($"StartClient: transport at {transport.ConnectAddress}:{transport.ConnectPort}");
         }
 
         public void Shutdown()
@@ -47,10 +47,11 @@ namespace Unity.Netcode
             IsServer = IsHost = false;
         }
 
-        void spawnPlayer(string how)
+        Transports.UNET.UNetTransport transport => GetComponent<Transports.UNET.UNetTransport>();
+
+        void spawnPlayer(string started)
         {
-            var transport = GetComponent<Transports.UNET.UNetTransport>();
-            Console.Error.WriteLine($"{how}: transport at {transport.ConnectAddress}:{transport.ConnectPort}");
+            Console.Error.WriteLine(started);
             Instantiate(PlayerPrefab, Vector3.zero, Quaternion.identity).GetComponent<NetworkObject>().IsOwner = true;
         }
     }
@@ -118,6 +119,7 @@ namespace Unity.Netcode.Transports.UNET
     {
         public string ConnectAddress = "127.0.0.1";
         public int ConnectPort = 7777;
+        public int ServerListenPort = 7777;
     }
 }
 

@@ -91,8 +91,8 @@ public class GameTests
     [Fact]
     public void HostingStartsTheCentralAsteroidStarsAndTheOwnShip()
     {
-        string screen = host(corner: 1);
-        Assert.Contains("StartHost: transport at 127.0.0.1:7777", log.ToString());
+        string screen = host(corner: 1, port: "7002");
+        Assert.Contains("StartHost: listening on port 7002", log.ToString());
         Assert.Contains("BigChungus at 0.0, 0.0", screen);
         Assert.Contains("player 0 at 50.0, 50.0", screen);
         Assert.Contains("Name: Ann", screen);
@@ -138,7 +138,7 @@ public class GameTests
         Assert.Equal("MultiplayerGame", scene);
         Assert.Contains("Server Started", log.ToString());
         Assert.True(NetworkManager.Singleton.IsServer && !NetworkManager.Singleton.IsHost);
-        Assert.Null(find("BigChungus"));
+        Assert.NotNull(find("BigChungus"));
     }
 
     [Fact]
@@ -223,6 +223,7 @@ public class GameTests
         Assert.Equal(2, rock.Health.Value);
         Assert.Empty(shots());
         rock.Health.Value = 1;
+        NetworkVariable<Sizes> size = rock.Size;
         run("key Space");
         for (int frame = 0; frame < 30 && rock != null; frame++)
         {
@@ -232,6 +233,7 @@ public class GameTests
         Assert.Equal("Score: 1", text("Score"));
         Assert.Equal(2, rocks.Count(r => r.Size.Value == Sizes.Medium));
         Assert.Contains(rocks, r => r.Size.Value == Sizes.Big && r.transform.position.x == 0 && r.transform.position.y == 0);
+        Assert.DoesNotContain(rocks, r => r.Size == size);
     }
 
     [Fact]
@@ -252,6 +254,9 @@ public class GameTests
     [Fact]
     public void AShotKillsTheShipAndNamesItsShooter()
     {
+        // A client session left first must leave no player behind to be named by the host's ids.
+        Program.Launch(false);
+        run("serverIP=127.0.0.1", "serverPort=7777", "playerName=Bob", "click Connect", "click Multiplayer 0", "wait 0.1", "key Escape", "wait 0.1");
         host();
         run("wait 5", "key Space", "wait 0.02");
         ship.transform.position = shots()[0].transform.position + new Vector3(0, 1, 0);
