@@ -82,7 +82,7 @@ public class MPAsteroid : NetworkBehaviour
             rb.velocity = Velocity.Value;
             rb.angularVelocity = AngularVelocity.Value;
 
-            Position.OnValueChanged += onPostitionChanged;
+            Position.OnValueChanged += onPositionChanged;
             Rotation.OnValueChanged += onRotationChanged;
             Velocity.OnValueChanged += onVelocityChanged;
             AngularVelocity.OnValueChanged += onAngularVelocityChanged;
@@ -149,7 +149,7 @@ public class MPAsteroid : NetworkBehaviour
         }
     }
 
-    private void onPostitionChanged(Vector3 oldPos, Vector3 newPos)
+    private void onPositionChanged(Vector3 oldPos, Vector3 newPos)
     {
         transform.position = newPos;
     }
