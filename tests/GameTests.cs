@@ -13,7 +13,7 @@ using Sizes = MPAsteroid.Sizes;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Each job played through the example as a user types it, then the rules that the jobs rest on.
+/// Each feature played through the example as a user types it, then the rules that the features rest on.
 /// </summary>
 public class GameTests
 {
